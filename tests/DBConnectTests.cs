@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
-using PELDARIO;
 using SqlServer;
 using Xunit;
 
@@ -15,8 +14,6 @@ namespace PELDARIO.Tests
     /// </summary>
     public class DBConnectTests
     {
-        const string sConnString = "Data Source=127.0.0.1,14330;User ID=sa;Password=sa";
-
         static DBConnectTests()
         {
             string sDataSource = new SqlConnectionStringBuilder(new DBConnect().GetConnectionString("conn2")).DataSource;
@@ -34,7 +31,7 @@ namespace PELDARIO.Tests
         [Fact]
         public void GetConnectionStringGivesTheStringOfTheConfig()
         {
-            Assert.Equal(sConnString, new DBConnect().GetConnectionString("conn2"));
+            Assert.Equal("Data Source=127.0.0.1,14330;User ID=sa;Password=sa", new DBConnect().GetConnectionString("conn2"));
         }
 
         [Fact]
