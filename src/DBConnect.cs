@@ -69,6 +69,7 @@ namespace PELDARIO
                     {
                         if (objValue[0].ToString().Substring(0, 6) == "Insert" || objValue[0].ToString().Substring(0, 6) == "Update" || objValue[0].ToString().Substring(0, 6) == "Delete")
                         {
+                            dtable = new DataTable();
                             int iRows = cmd.ExecuteNonQuery();
 
                             if (iRows > 0)
@@ -98,6 +99,7 @@ namespace PELDARIO
                 }
                 catch (Exception ex)
                 {
+                    conn.Close();
                     throw new Exception("Error in  DataOperation : " + ex.Message);
                 }
             }
@@ -140,6 +142,7 @@ namespace PELDARIO
             }
             catch (Exception ex)
             {
+                conn.Close();
                 throw new Exception("Error in  DataOperationDS : " + ex.Message);
             }
         }
@@ -178,6 +181,7 @@ namespace PELDARIO
             }
             catch (Exception ex)
             {
+                conn.Close();
                 throw new Exception("Error in  DataOperation : " + ex.Message);
             }
         }
