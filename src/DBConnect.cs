@@ -242,7 +242,6 @@ namespace PELDARIO
 
             for (int i = 0; i < stringArr.Length; i++)
             {
-                AscCode = 0;
                 AscCode = Convert.ToInt32(stringArr[i]) + 100;
                 AscCode *= 2;
                 AscCode /= 20;
@@ -263,9 +262,8 @@ namespace PELDARIO
        
         public DataTable UserVerificationF(String sAction,String sUserId, String sPwd)
         {
-            string Action = sAction;
             Object[] objText = new Object[] { "@Action", "@UserName", "@Password", };
-            Object[] objValue = new Object[] { Action, sUserId, sPwd };
+            Object[] objValue = new Object[] { sAction, sUserId, sPwd };
             dtable = DataOperation("prUserVerification", objText, objValue, "conn1");
 
             return dtable;
